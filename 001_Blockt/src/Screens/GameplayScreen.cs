@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using Blockt.Graphics;
-using Blockt.Input;
 using BlocktShared.Components;
 using BlocktShared.Data;
 using Microsoft.Xna.Framework;
@@ -157,7 +156,7 @@ namespace Blockt.Screens
                         }
                         // Only groups that are mid-rotation are tested. A hit sends the group back
                         // the way it came, and the sound plays only if the reversal happened.
-                        if (bg.rotDirection != BlockGroup.RotationDirection.None)
+                        if (bg.rotDirection != BlockGroup.RotationDirection.none)
                         {
                             if (CollisionsExist(bg))
                             {
@@ -297,9 +296,9 @@ namespace Blockt.Screens
                     // frame.
                     bool slowMo = gamePadState.IsButtonDown(Buttons.Y) || keyboardState.IsKeyDown(Keys.Y);
 
-                    // Absolute movement maps the arrows straight to directions 0 to 3. The
+                    // CardinalA movement maps the arrows straight to directions 0 to 3. The
                     // directional view with relative movement uses a rotated mapping instead.
-                    if (GameOptions.currentView != GameOptions.ViewType.Directional || GameOptions.currentDirection == GameOptions.MovementType.Absolute)
+                    if (GameOptions.currentView != GameOptions.ViewType.isometric || GameOptions.currentDirection == GameOptions.MovementType.CardinalA)
                     {
                         if (keyboardState.IsKeyDown(Keys.Left)  || gamePadState.IsButtonDown(Buttons.DPadLeft)  || gamePadState.ThumbSticks.Left.X < -0.5f) Move(0, slowMo);
                         if (keyboardState.IsKeyDown(Keys.Up)    || gamePadState.IsButtonDown(Buttons.DPadUp)    || gamePadState.ThumbSticks.Left.Y >  0.5f) Move(1, slowMo);
@@ -308,16 +307,16 @@ namespace Blockt.Screens
                     }
                     else
                     {
-                        if (GameOptions.currentDirection == GameOptions.MovementType.RelativeProper)
+                        if (GameOptions.currentDirection == GameOptions.MovementType.CardinalB)
                         {
                             if (keyboardState.IsKeyDown(Keys.Left) || gamePadState.IsButtonDown(Buttons.DPadLeft) || gamePadState.ThumbSticks.Left.X < -0.5f) Move(3, slowMo);
                             if (keyboardState.IsKeyDown(Keys.Up) || gamePadState.IsButtonDown(Buttons.DPadUp) || gamePadState.ThumbSticks.Left.Y > 0.5f) Move(0, slowMo);
                             if (keyboardState.IsKeyDown(Keys.Right) || gamePadState.IsButtonDown(Buttons.DPadRight) || gamePadState.ThumbSticks.Left.X > 0.5f) Move(1, slowMo);
                             if (keyboardState.IsKeyDown(Keys.Down) || gamePadState.IsButtonDown(Buttons.DPadDown) || gamePadState.ThumbSticks.Left.Y < -0.5f) Move(2, slowMo);
                         }
-                        if (GameOptions.currentDirection == GameOptions.MovementType.RelativeTrue)
+                        if (GameOptions.currentDirection == GameOptions.MovementType.Ordinal)
                         {
-                            // RelativeTrue moves only on diagonal pairs. The stick uses a 0.3
+                            // Ordinal moves only on diagonal pairs. The stick uses a 0.3
                             // threshold on both axes, lower than the 0.5 single-axis threshold, so
                             // diagonals are reachable.
                             if ((keyboardState.IsKeyDown(Keys.Left) && keyboardState.IsKeyDown(Keys.Up)) || (gamePadState.IsButtonDown(Buttons.DPadLeft) && gamePadState.IsButtonDown(Buttons.DPadUp)) || (gamePadState.ThumbSticks.Left.X < -0.3f && gamePadState.ThumbSticks.Left.Y > 0.3f))
@@ -653,7 +652,7 @@ namespace Blockt.Screens
         {
             if (levelNum == 75)
             {
-                LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new BackgroundScreen(), new MainMenuScreen(), new MessageBoxScreen("Congratulations!  You've completed every level\ncurrently available in this game.\n\nThanks for playing!", "ok"));
+                LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new BackgroundScreen(), new MainMenuScreen(), new MessageBoxScreen("Congratulations!  You've completed every level\ncurrently available in this game.\n\nThanks for playing!", "ok", null));
                 return;
             }
             if (levelNum >= 15 && Guide.IsTrialMode)
@@ -841,11 +840,11 @@ namespace Blockt.Screens
                         if (DateTime.Now.Ticks - movePlayed > TimeSpan.TicksPerMillisecond * 5)
                         {
                             movePlayed = DateTime.Now.Ticks;
-                            if (bg.rotDirection == BlockGroup.RotationDirection.Up || bg.rotDirection == BlockGroup.RotationDirection.Down)
+                            if (bg.rotDirection == BlockGroup.RotationDirection.xPos || bg.rotDirection == BlockGroup.RotationDirection.xNeg)
                             {
                                 blockMove.Play(GameOptions.soundVolume * 0.35f, 0, 0);
                             }
-                            else if (bg.rotDirection == BlockGroup.RotationDirection.None)
+                            else if (bg.rotDirection == BlockGroup.RotationDirection.none)
                             {
                                 blockMove.Play(GameOptions.soundVolume * 0.6f, -0.1f, 0);
                             }
@@ -1275,7 +1274,7 @@ namespace Blockt.Screens
             {
                 BlocktShared.Data.GameOptions.completedLevels[levelNum] = lev;
             }
-            LevelCompleteScreen victoryScreen = new LevelCompleteScreen(levelNum, moves, falls, stopwatch.Elapsed.FormatTime());
+            LevelCompleteScreen victoryScreen = new LevelCompleteScreen(levelNum, moves, falls, BlocktHelper.FormatTime(stopwatch.Elapsed));
             victoryScreen.Accepted += NextLevelEvent;
             victoryScreen.Cancelled += LevelCompleteCancelled;
             ScreenManager.AddScreen(victoryScreen, ControllingPlayer);

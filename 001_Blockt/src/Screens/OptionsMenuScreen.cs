@@ -87,9 +87,9 @@ namespace Blockt.Screens
         /// </summary>
         void SetMenuEntryText()
         {
-            // The direction entry is greyed out in third person view. This flag only changes how
+            // The direction entry is greyed out in aligned view. This flag only changes how
             // the entry is drawn.
-            if (GameOptions.currentView == GameOptions.ViewType.Third_Person)
+            if (GameOptions.currentView == GameOptions.ViewType.aligned)
             {
                 directionMenuEntry.IsDisabled = true;
             }
@@ -104,11 +104,11 @@ namespace Blockt.Screens
             alignmentMenuEntry.Text = "camera view type: " + GameOptions.currentView;
 
             directionMenuEntry.Text = "movement type: ";
-            if (GameOptions.currentDirection == GameOptions.MovementType.Absolute)
+            if (GameOptions.currentDirection == GameOptions.MovementType.CardinalA)
                 directionMenuEntry.Text += "block-aligned (a)";
-            if (GameOptions.currentDirection == GameOptions.MovementType.Absolute_2)
+            if (GameOptions.currentDirection == GameOptions.MovementType.CardinalB)
                 directionMenuEntry.Text += "block-aligned (b)";
-            if (GameOptions.currentDirection == GameOptions.MovementType.Relative)
+            if (GameOptions.currentDirection == GameOptions.MovementType.Ordinal)
                 directionMenuEntry.Text += "view-aligned";
 
             
@@ -177,13 +177,13 @@ namespace Blockt.Screens
 
         void DirectionUp(object sender, PlayerIndexEventArgs e)
         {
-            // Cycling works by enum arithmetic. It relies on Absolute being the lowest value,
-            // Relative the highest and the values between them being contiguous, and it wraps at
+            // Cycling works by enum arithmetic. It relies on CardinalA being the lowest value,
+            // Ordinal the highest and the values between them being contiguous, and it wraps at
             // either end.
             GameOptions.currentDirection += 1;
 
-            if (GameOptions.currentDirection > GameOptions.MovementType.Relative)
-                GameOptions.currentDirection = GameOptions.MovementType.Absolute;
+            if (GameOptions.currentDirection > GameOptions.MovementType.Ordinal)
+                GameOptions.currentDirection = GameOptions.MovementType.CardinalA;
 
             SetMenuEntryText();
         }
@@ -192,18 +192,18 @@ namespace Blockt.Screens
         {
             GameOptions.currentDirection -= 1;
 
-            if (GameOptions.currentDirection < GameOptions.MovementType.Absolute)
-                GameOptions.currentDirection = GameOptions.MovementType.Relative;
+            if (GameOptions.currentDirection < GameOptions.MovementType.CardinalA)
+                GameOptions.currentDirection = GameOptions.MovementType.Ordinal;
 
             SetMenuEntryText();
         }
 
         void AlignmentChange(object sender, PlayerIndexEventArgs e)
         {
-            if (GameOptions.currentView == GameOptions.ViewType.First_Person)
-                GameOptions.currentView = GameOptions.ViewType.Third_Person;
+            if (GameOptions.currentView == GameOptions.ViewType.isometric)
+                GameOptions.currentView = GameOptions.ViewType.aligned;
             else
-                GameOptions.currentView = GameOptions.ViewType.First_Person;
+                GameOptions.currentView = GameOptions.ViewType.isometric;
 
             // Requires a Camera service. LookNormal runs after the view type has changed, so it
             // sees the new view.
