@@ -47,15 +47,16 @@ namespace Ralredex.Collections
         {
             XmlSerializer keySerializer = new XmlSerializer(typeof(TKey));
             XmlSerializer valueSerializer = new XmlSerializer(typeof(TValue));
+            XmlSerializerNamespaces noNamespaces = new XmlSerializerNamespaces(new[] { XmlQualifiedName.Empty });
 
             foreach (KeyValuePair<TKey, TValue> pair in this)
             {
                 writer.WriteStartElement("item");
                 writer.WriteStartElement("key");
-                keySerializer.Serialize(writer, pair.Key);
+                keySerializer.Serialize(writer, pair.Key, noNamespaces);
                 writer.WriteEndElement();
                 writer.WriteStartElement("value");
-                valueSerializer.Serialize(writer, pair.Value);
+                valueSerializer.Serialize(writer, pair.Value, noNamespaces);
                 writer.WriteEndElement();
                 writer.WriteEndElement();
             }
