@@ -511,6 +511,7 @@ namespace Blockt.Screens
                     if (keyboardState.IsKeyDown(Keys.OemTilde) && !lastKeyboardState.IsKeyDown(Keys.OemTilde))
                     {
                         SaveLevel();
+                        AssetManager.Levels[levelNum - 1] = Level.Load(levelNum).Value;
                         ResetLevel();
                         stopwatch.Reset();
                         stopwatch.Start();

@@ -103,9 +103,10 @@ namespace Blockt.Screens
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            // True only once this is the sole screen left and it has finished transitioning on.
+            // True only once this is the sole screen left, it has finished transitioning on and the
+            // shared assets have finished loading.
             if ((ScreenState == ScreenState.Active) &&
-                (ScreenManager.GetScreens().Length == 1))
+                (ScreenManager.GetScreens().Length == 1) && AssetManager.LoadComplete)
             {
                 otherScreensAreGone = true;
             }
