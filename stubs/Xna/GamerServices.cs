@@ -8,12 +8,9 @@ namespace Microsoft.Xna.Framework.GamerServices
     public static class Guide
     {
         /// <summary>
-        /// Always true: no purchase can be made here.
+        /// The game is a trial: no purchase can be made here. Only a test may set it.
         /// </summary>
-        public static bool IsTrialMode
-        {
-            get { return true; }
-        }
+        public static bool IsTrialMode { get; internal set; } = true;
 
         /// <summary>
         /// The guide closes as soon as it is shown, so it is never visible.
