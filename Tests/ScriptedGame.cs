@@ -32,11 +32,50 @@ namespace BlocktTests
         static ScriptedGame()
         {
             // Level's ../../../Maps/ and the saves land in a folder of the test run's own.
-            string root = Path.Combine(Path.GetTempPath(), "blockt-tests-" + Environment.ProcessId);
-            Directory.CreateDirectory(Path.Combine(root, "Maps"));
-            Directory.CreateDirectory(Path.Combine(root, "a", "b", "c"));
-            Directory.SetCurrentDirectory(Path.Combine(root, "a", "b", "c"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
+            Directory.CreateDirectory(Path.Combine(Root, "Maps"));
+            Directory.CreateDirectory(Path.Combine(Root, "a", "b", "c"));
+            Directory.SetCurrentDirectory(Path.Combine(Root, "a", "b", "c"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+        }
+
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "blockt-tests-" + Environment.ProcessId);
+
+        /// <summary>
+        /// A level of the given blocks; those marked as the player's are world blocks too.
+        /// </summary>
+        public static Level LevelOf(params (int x, int y, int z, Block.BlockType type, bool player)[] blocks)
+        {
+            Level level = new Level(1);
+            foreach (var b in blocks)
+            {
+                level.WorldBlocks.Add(new Vector3(b.x, b.y, b.z), b.type);
+                if (b.player)
+                    level.PlayerBlocks.Add(new Vector3(b.x, b.y, b.z), b.type);
+            }
+            return level;
+        }
+
+        /// <summary>
+        /// Marks levels 1 to last as completed, as a save file would.
+        /// </summary>
+        public ScriptedGame Completed(int last)
+        {
+            return Do(() =>
+            {
+                for (int i = 1; i <= last; i++)
+                    GameOptions.completedLevels[i] = new CompletedLevel(i, 0, TimeSpan.FromSeconds(i));
+            });
+        }
+
+        /// <summary>
+        /// Rolls with one arrow and waits until every group is at rest again.
+        /// </summary>
+        public ScriptedGame Roll(params Keys[] keys)
+        {
+            ScriptedGame game = this;
+            foreach (Keys key in keys)
+                game = game.Press(key).UntilIdle();
+            return game;
         }
 
         /// <summary>
@@ -59,6 +98,9 @@ namespace BlocktTests
                 File.Delete(SaveFile);
             Guide.IsTrialMode = true;
             CancelPurchase(null, null);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+            for (int i = 0; i < AssetManager.Levels.Length; i++)
+                AssetManager.Levels[i] = Content.Load<Level>("Levels/" + (i + 1));
             foreach (GameScreen screen in Screens.GetScreens())
                 Screens.RemoveScreen(screen);
             foreach (IGameComponent component in Components.Where(c => c is Block || c is BlockGroup || c is DeferredRenderer || c is QuadRenderComponent || c is SaveManager || c is MusicManager).ToList())
