@@ -161,10 +161,11 @@ namespace BlocktTests
         public void TheLevelIsDrawnAsLitBlocksInsideTheSky()
         {
             Color[] pixels = new Color[1280 * 720];
+            bool read = false;
             ScriptedGame.Play(game => game.ToLevelOne()
                 .Wait(120)
-                .Do(() => game.AfterDraw = () => game.GraphicsDevice.GetBackBufferData(pixels))
-                .Wait(2)
+                .Do(() => game.AfterDraw = () => { game.GraphicsDevice.GetBackBufferData(pixels); read = true; })
+                .Until("back buffer read", () => read)
                 .Do(() => game.AfterDraw = null));
             Color sky = pixels[0];
             Assert.True(sky.R + sky.G + sky.B > 60, "sky " + sky);

@@ -227,6 +227,14 @@ namespace BlocktTests
         }
 
         /// <summary>
+        /// Opens the main menu from the title screen; a message box may come over it.
+        /// </summary>
+        public ScriptedGame ToMainMenuOrBox()
+        {
+            return UntilTop<Blockt.Screens.ControllerDetectScreen>().Press(Keys.Enter);
+        }
+
+        /// <summary>
         /// Plays new game up to level 1 in play, its help page closed.
         /// </summary>
         public ScriptedGame ToLevelOne()
