@@ -25,6 +25,47 @@ namespace BlocktTests
         }
 
         [Fact]
+        public void ScreensTransitionOnPopupsLeaveTheScreenBelowActiveAndCoveringScreensHideIt()
+        {
+            GameScreen menu = null, options = null;
+            ScriptedGame.Play(game => game.ToMainMenu()
+                .Do(() => menu = game.Top)
+                .Press(Keys.Escape)
+                .UntilTop<MessageBoxScreen>()
+                .Do(() => Assert.Equal(ScreenState.Active, menu.ScreenState))
+                .Press(Keys.Escape)
+                .UntilTop<MainMenuScreen>()
+                .Press(Keys.Down).Press(Keys.Down).Press(Keys.Enter)
+                .Do(() => options = game.Top)
+                .Do(() => Assert.Equal(ScreenState.TransitionOn, options.ScreenState))
+                .UntilTop<OptionsMenuScreen>()
+                .Until("menu hidden", () => menu.ScreenState == ScreenState.Hidden)
+                .Press(Keys.Escape)
+                .Do(() => Assert.Equal(ScreenState.TransitionOff, options.ScreenState))
+                .Until("options removed", () => !game.Screens.GetScreens().Contains(options))
+                .Do(() => Assert.True(options.TransitionPosition >= 1)));
+        }
+
+        [Fact]
+        public void TheBackgroundLoadFillsEveryAsset()
+        {
+            ScriptedGame.Play(game => game.Do(() =>
+            {
+                Assert.True(AssetManager.LoadComplete);
+                // PopupTexture is never loaded: the message box draws its box with the blank texture.
+                foreach (System.Reflection.FieldInfo field in typeof(AssetManager).GetFields().Where(f => f.Name != "PopupTexture"))
+                {
+                    object value = field.GetValue(null);
+                    Assert.NotNull(value);
+                    if (value is object[] items)
+                        Assert.All(field.Name == "HelpText" ? items.Take(9) : items, Assert.NotNull);
+                }
+                Assert.Equal(75, AssetManager.Levels.Length);
+                Assert.Equal(5, AssetManager.Skyboxes.Length);
+            }));
+        }
+
+        [Fact]
         public void MainMenuListsUnlockInTrialAndEscapeAsksBeforeExiting()
         {
             ScriptedGame.Play(game => game.ToMainMenu()
