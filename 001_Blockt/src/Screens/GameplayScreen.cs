@@ -297,7 +297,7 @@ namespace Blockt.Screens
                     bool slowMo = gamePadState.IsButtonDown(Buttons.Y) || keyboardState.IsKeyDown(Keys.Y);
 
                     // CardinalA movement maps the arrows straight to directions 0 to 3. The
-                    // directional view with relative movement uses a rotated mapping instead.
+                    // isometric view with the other movement types uses a rotated mapping instead.
                     if (GameOptions.currentView != GameOptions.ViewType.isometric || GameOptions.currentDirection == GameOptions.MovementType.CardinalA)
                     {
                         if (keyboardState.IsKeyDown(Keys.Left)  || gamePadState.IsButtonDown(Buttons.DPadLeft)  || gamePadState.ThumbSticks.Left.X < -0.5f) Move(0, slowMo);
