@@ -83,6 +83,24 @@ namespace BlocktTests
         }
 
         [Fact]
+        public void ARollThatHitsAWorldBlockOnTheWayGoesBack()
+        {
+            ScriptedGame.Play(game => game
+                .Do(() => AssetManager.Levels[0] = ScriptedGame.LevelOf((0, 1, 0, T.Ground, false), (1, 1, 0, T.Ground, false), (2, 1, 0, T.Target, false),
+                    (2, -1, 0, T.Ground, false), (1, 0, 0, T.Normal, true)))
+                .ToLevelOne()
+                .Press(Keys.Up)
+                .Until("rolled back", () => game.Gameplay.playerGroups.Single().Reversed)
+                .UntilIdle()
+                .Wait(10)
+                .Do(() =>
+                {
+                    Assert.IsType<GameplayScreen>(game.Top);
+                    Assert.Equal(new Vector3(1, 0, 0), game.Gameplay.PlayerBlocks.Single().Position);
+                }));
+        }
+
+        [Fact]
         public void SnobbyBlocksOnlyJoinAGroupWithoutSnobbies()
         {
             ScriptedGame.Play(game => game
