@@ -113,8 +113,9 @@ namespace BlocktTests
             MusicManager musicManager = new MusicManager(this);
             Services.AddService(typeof(MusicManager), musicManager);
             Components.Add(musicManager);
-            ((Camera)Services.GetService(typeof(Camera))).RotateDefault();
-            ((Camera)Services.GetService(typeof(Camera))).Free = false;
+            Camera camera = (Camera)Services.GetService(typeof(Camera));
+            camera.RotateDefault();
+            camera.Free = false;
             IsMouseVisible = false;
         }
 
@@ -184,7 +185,7 @@ namespace BlocktTests
         /// </summary>
         public ScriptedGame ToMainMenu()
         {
-            return UntilTop<Blockt.Screens.ControllerDetectScreen>().Press(Keys.Enter).UntilTop<Blockt.Screens.MainMenuScreen>();
+            return ToMainMenuOrBox().UntilTop<MainMenuScreen>();
         }
 
         protected override void Update(GameTime gameTime)
@@ -257,9 +258,6 @@ namespace BlocktTests
                 AfterDraw();
         }
 
-        /// <summary>
-        /// Runs the game to the end of its script.
-        /// </summary>
         int scriptFrames;
         Exception error;
         volatile Action<ScriptedGame> pending;
