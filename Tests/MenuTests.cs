@@ -91,6 +91,8 @@ namespace BlocktTests
                 .Do(() => Assert.Equal(0.75f, GameOptions.soundVolume))
                 .Press(Keys.Down).Press(Keys.Left)
                 .Do(() => Assert.Equal(0.7f * 0.65f, MediaPlayer.Volume, 3))
+                .Press(Keys.Left)
+                .Do(() => Assert.Equal("music volume: 60%", ScriptedGame.Entries(game.Top)[1].Text))
                 .Press(Keys.Down).Press(Keys.Enter)
                 .Do(() =>
                 {

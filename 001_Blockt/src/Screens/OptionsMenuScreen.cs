@@ -98,8 +98,8 @@ namespace Blockt.Screens
 
             // Volumes are stored as fractions from 0 to 1 and shown as percentages, so 0.35 reads
             // as "35%".
-            soundMenuEntry.Text = "sound volume: " + GameOptions.soundVolume * 100 + "%";
-            musicMenuEntry.Text = "music volume: " + GameOptions.musicVolume * 100 + "%";
+            soundMenuEntry.Text = "sound volume: " + Math.Round(GameOptions.soundVolume * 100) + "%";
+            musicMenuEntry.Text = "music volume: " + Math.Round(GameOptions.musicVolume * 100) + "%";
 
             alignmentMenuEntry.Text = "camera view type: " + GameOptions.currentView;
 
