@@ -47,6 +47,9 @@ namespace BlocktTests
             Assert.Equal(new Vector3(2, 0, 0), group.Blocks[0].Position);
             Assert.Equal(new Vector3(2, -1, 0), group.Blocks[1].Position);
             Assert.False(group.Reverse());
+            group.Update(new GameTime(TimeSpan.FromMilliseconds(1000.5), TimeSpan.FromMilliseconds(16)));
+            Assert.False(group.IsAnimating);
+            Assert.Equal(group.Blocks[1].OldWorld, group.Blocks[1].World);
         }
 
         [Fact]
@@ -132,6 +135,10 @@ namespace BlocktTests
             Assert.Equal(level.WorldBlocks, loaded.WorldBlocks);
             Assert.Equal(level.PlayerBlocks, loaded.PlayerBlocks);
             Assert.Null(Level.Load(99));
+
+            loaded.PlayerBlocks.Clear();
+            loaded.Save();
+            Assert.Empty(Level.Load(9).Value.PlayerBlocks);
         }
 
         [Fact]
@@ -170,6 +177,7 @@ namespace BlocktTests
         public void TheCameraTurnsInQuarterTurnsAndLooksUpAndBack()
         {
             Camera camera = new Camera(null, Vector3.Zero, 16f / 9);
+            Assert.False(float.IsNaN(camera.view.M11));
             camera.Rotate(false);
             Assert.Equal(3, camera.RotationCount);
             camera.Rotate(true);

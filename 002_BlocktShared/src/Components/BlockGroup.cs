@@ -104,13 +104,15 @@ namespace BlocktShared.Components
                 }
                 else
                 {
-                    // Reverse sets animationDuration to 0. The end time is then rebuilt so the way
+                    // Reverse negates animationDuration. The end time is then rebuilt so the way
                     // back takes as long as the rotation had already run. For example, at 1150 ms
-                    // with an end of 1200 ms: 1150 + 1150 - (1200 - 200) = 1300.
-                    if (animationDuration == 0)
+                    // with an end of 1200 ms: 1150 + 1150 - (1200 - 200) = 1300. A rotation that
+                    // had not started yet counts as starting now, so it goes back at once.
+                    if (animationDuration < 0)
                     {
-                        animationDuration = ANIM_TIME_MS;
-                        animationEnds = (int)gameTime.TotalGameTime.TotalMilliseconds + (int)gameTime.TotalGameTime.TotalMilliseconds - (animationEnds - ANIM_TIME_MS);
+                        animationDuration = -animationDuration;
+                        if (animationEnds == 0) animationEnds = (int)gameTime.TotalGameTime.TotalMilliseconds + animationDuration;
+                        animationEnds = (int)gameTime.TotalGameTime.TotalMilliseconds + (int)gameTime.TotalGameTime.TotalMilliseconds - (animationEnds - animationDuration);
                     }
                     // An end time of 0 means the move has just started. Its targets are worked out
                     // on the first frame, once the game time is known.
@@ -367,7 +369,7 @@ namespace BlocktShared.Components
             // Removing the group here keeps it from still counting as moving while it rolls back.
             MovingGroups.Remove(this);
             Reversed = true;
-            animationDuration = 0;
+            animationDuration = -animationDuration;
             switch (rotDirection)
             {
                 case RotationDirection.zPos:

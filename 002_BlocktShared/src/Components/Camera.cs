@@ -62,9 +62,8 @@ namespace BlocktShared.Components
             {
                 translationGoal = new Vector3(-8.5f, 12f, 0f);
             }
-            // This overwrites the offset chosen above with translation, which is still zero here,
-            // so the camera starts at the target until LookUp or LookNormal sets a goal.
-            translationGoal = translation;
+            // The camera starts at the offset chosen above, away from the target.
+            translation = translationGoal;
             this.aspectRatio = aspectRatio;
             Position = target + translation;
             Target = target;
@@ -115,7 +114,8 @@ namespace BlocktShared.Components
             hRotationTarget = 0;
         }
 
-        // Tilts the camera between looking from below (0) and from above (1)
+        // Tilts the camera between the normal view (0) and looking from below (1). +Y points down
+        // in this world, so an offset of -12 in Y is above the blocks on screen.
         public void LookUp(float lookAmount)
         {
             if (GameOptions.currentView == GameOptions.ViewType.isometric)
@@ -133,7 +133,8 @@ namespace BlocktShared.Components
         {
             if (GameOptions.currentView == GameOptions.ViewType.isometric)
             {
-                // Same as LookUp(0), the camera placed below the target.
+                // Same as LookUp(0), the camera placed below the target in Y, above the blocks on
+                // screen.
                 translationGoal = new Vector3(-6f, -12f, -6f);
             }
             else

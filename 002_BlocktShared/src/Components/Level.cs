@@ -19,8 +19,8 @@ namespace BlocktShared.Components
         private static string baseFolder = "../../../Maps/";
 
         /// <summary>
-        /// A private field, so XmlSerializer neither writes nor reads it. A loaded level has number
-        /// 0 until it is set another way.
+        /// A private field, so XmlSerializer neither writes nor reads it. Load sets it from the
+        /// number it was asked for.
         /// </summary>
         int levelNumber;
 
@@ -52,7 +52,9 @@ namespace BlocktShared.Components
             using (FileStream fs = new FileStream(baseFolder + fileName, FileMode.Open, FileAccess.Read))
             {
                 XmlSerializer xmls = new XmlSerializer(typeof(Level));
-                return (Level)xmls.Deserialize(fs);
+                Level level = (Level)xmls.Deserialize(fs);
+                level.levelNumber = levelNumber;
+                return level;
             }
         }
 
