@@ -79,7 +79,12 @@ namespace BlocktTests
                 .Roll(Keys.Up)
                 .Do(() => Assert.Equal(2, game.Gameplay.PlayerBlocks.Count))
                 .Press(Keys.Back)
-                .Do(() => Assert.Equal("{X:0 Y:0 Z:0}", string.Join(" ", game.Gameplay.PlayerBlocks.Select(b => b.Position)))));
+                .Do(() => Assert.Equal("{X:0 Y:0 Z:0}", string.Join(" ", game.Gameplay.PlayerBlocks.Select(b => b.Position))))
+                .Do(() => AssetManager.Levels[0] = ScriptedGame.LevelOf((0, 1, 0, T.Ground, false), (5, 1, 0, T.Target, false), (1, 11, 0, T.Ground, false), (2, 10, 0, T.Ground, false),
+                    (0, 0, 0, T.Normal, true), (1, 10, 0, T.Normal, true)))
+                .Press(Keys.Back)
+                .Roll(Keys.Up)
+                .Do(() => Assert.Equal("{X:1 Y:9 Z:0} {X:1 Y:10 Z:0}", string.Join(" ", game.Gameplay.PlayerBlocks.Select(b => b.Position)))));
         }
 
         [Fact]

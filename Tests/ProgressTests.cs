@@ -110,13 +110,17 @@ namespace BlocktTests
         [Fact]
         public void OptionsAndACompletedLevelSavedComeBackOnTheNextLoad()
         {
-            ScriptedGame.Play(game => game.ToMainMenu()
+            ScriptedGame.Play(game => game
+                .Do(() => Directory.CreateDirectory(ScriptedGame.SaveFile))
+                .ToMainMenu()
                 .Press(Keys.Down).Press(Keys.Down).Press(Keys.Enter)
                 .UntilTop<OptionsMenuScreen>()
                 .Press(Keys.Right)
                 .Press(Keys.Up)
                 .Press(Keys.Enter)
                 .UntilTop<MainMenuScreen>()
+                .Wait(30)
+                .Do(() => Directory.Delete(ScriptedGame.SaveFile))
                 .Press(Keys.Up).Press(Keys.Up).Press(Keys.Enter)
                 .UntilTop<HelpScreen>()
                 .Press(Keys.Enter)

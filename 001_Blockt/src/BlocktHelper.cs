@@ -147,7 +147,7 @@ namespace Blockt
             // "0 seconds". Fractions are truncated, so 59.9 s gives "59 seconds".
             if (timeSpan.TotalHours >= 1)
             {
-                return string.Format("{0}:{1}:{2}", timeSpan.Hours, timeSpan.Minutes.ToString().PadLeft(2, '0'), timeSpan.Seconds.ToString().PadLeft(2, '0'));
+                return string.Format("{0}:{1}:{2}", (int)timeSpan.TotalHours, timeSpan.Minutes.ToString().PadLeft(2, '0'), timeSpan.Seconds.ToString().PadLeft(2, '0'));
             }
             else if (timeSpan.TotalMinutes >= 1)
             {

@@ -29,6 +29,8 @@ namespace Blockt
         public void SetMusic(int trackNum)
         {
             if (currentTrack != trackNum) nextTrack = trackNum;
+            // Asking for the track that plays cancels a pending change and its fade.
+            else { nextTrack = null; fadeMultiplier = 1f; }
         }
 
         public override void Update(GameTime gameTime)

@@ -64,25 +64,32 @@ namespace Blockt
         /// <summary>
         /// Runs on the worker thread and owns the container. It disposes the container and only
         /// then clears saveInProgress, so Update cannot open another container while this one is
-        /// still open.
+        /// still open. A save that throws is dropped, but still closes the file and the container.
         /// </summary>
         public void DoSave(StorageContainer container)
         {
             string savename = filename;
-            //save the stuff.
-            if (container.FileExists(savename)) container.DeleteFile(savename);
-            // Any existing file was deleted just above, so the file is written from scratch.
-            Stream stream = container.CreateFile(savename);
+            Stream stream = null;
+            try
+            {
+                //save the stuff.
+                if (container.FileExists(savename)) container.DeleteFile(savename);
+                // Any existing file was deleted just above, so the file is written from scratch.
+                stream = container.CreateFile(savename);
 
-            XmlSerializer serializer = new XmlSerializer(typeof(SavedOptions));
-            SavedOptions savedOptions = new SavedOptions();
-            serializer.Serialize(stream, savedOptions);
+                XmlSerializer serializer = new XmlSerializer(typeof(SavedOptions));
+                SavedOptions savedOptions = new SavedOptions();
+                serializer.Serialize(stream, savedOptions);
+            }
+            catch { }
+            finally
+            {
+                if (stream != null) stream.Close();
 
-            stream.Close();
+                container.Dispose();
 
-            container.Dispose();
-
-            saveInProgress = false;
+                saveInProgress = false;
+            }
         }
 
         public void TryLoad()
@@ -236,15 +243,25 @@ namespace Blockt
                                                 // container.
                                                 containerResult = null;
                                             }
-                                            catch { }
+                                            catch
+                                            {
+                                                // A load whose open or check throws is dropped. The
+                                                // container is released and the next request opens a
+                                                // fresh one.
+                                                container.Dispose();
+                                                loadNeeded = false;
+                                                containerResult = null;
+                                            }
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    // A disconnected device is dropped. The selector below then
-                                    // starts in this same Update call.
+                                    // A disconnected device is dropped, with any container open
+                                    // begun on it. The selector below then starts in this same
+                                    // Update call.
                                     device = null;
+                                    containerResult = null;
                                 }
                             }
 

@@ -113,9 +113,13 @@ namespace Blockt.Screens
             // frame.
             ScreenManager.Game.ResetElapsedTime();
         }
+        /// <summary>
+        /// Takes the level's blocks and the renderer out of the game's components again.
+        /// </summary>
         public override void UnloadContent()
         {
-
+            ClearLevel();
+            ScreenManager.Game.Components.Remove(dr);
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -532,7 +536,8 @@ namespace Blockt.Screens
                         }
                     }
 
-                    if (keyboardState.IsKeyDown(Keys.OemCloseBrackets) && !lastKeyboardState.IsKeyDown(Keys.OemCloseBrackets))
+                    // Nor can it go above the last level in AssetManager.Levels.
+                    if (keyboardState.IsKeyDown(Keys.OemCloseBrackets) && !lastKeyboardState.IsKeyDown(Keys.OemCloseBrackets) && levelNum < AssetManager.Levels.Length)
                     {
                         ClearLevel();
                         levelNum++;
@@ -601,6 +606,7 @@ namespace Blockt.Screens
             foreach (Block b in WorldBlocks.Values)
             {
                 b.Dispose();
+                ScreenManager.Game.Components.Remove(b);
             }
             foreach (Block b in PlayerBlocks)
             {
@@ -610,6 +616,7 @@ namespace Blockt.Screens
             {
                 bg.Dispose();
                 bg.IsDisposed = true;
+                ScreenManager.Game.Components.Remove(bg);
             }
             WorldBlocks.Clear();
             playerGroups.Clear();
@@ -1146,7 +1153,8 @@ namespace Blockt.Screens
                     }
 
                     // Other player groups are considered only when no world support lies within
-                    // two cells. A closer block of another group then shortens the drop.
+                    // two cells. A closer block of another group then shortens the drop, and with
+                    // no world support in range, any group beneath gives one.
                     if (lookDown == -1 || lookDown > 2)
                     {
                         if (playerGroups.Count > 1)
@@ -1163,7 +1171,7 @@ namespace Blockt.Screens
                                         if (thisBlock.Position.X == otherBlock.Position.X
                                             && thisBlock.Position.Z == otherBlock.Position.Z
                                             && thisBlock.Position.Y < otherBlock.Position.Y
-                                            && otherBlock.Position.Y - thisBlock.Position.Y < lookDown)
+                                            && (lookDown == -1 || otherBlock.Position.Y - thisBlock.Position.Y < lookDown))
                                         {
                                             lookDown = (int)(otherBlock.Position.Y - thisBlock.Position.Y);
                                         }

@@ -45,6 +45,11 @@ namespace Blockt.Screens
             this.backgroundColor = Color.White;
         }
 
+        public override void UnloadContent()
+        {
+            this.content.Unload();
+        }
+
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             // Stop and Reset keep ExitScreen from being called again on later frames while the

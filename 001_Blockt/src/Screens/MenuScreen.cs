@@ -66,13 +66,13 @@ namespace Blockt.Screens
             {
                 // The timers restart only on a change of direction; holding the same direction
                 // keeps them so Update can speed up the repeat.
-                if (input.IsMenuUp(ControllingPlayer) && scrollDirection != ScrollDirection.Up)
+                if (input.IsMenuUp(ControllingPlayer) && !input.IsMenuDown(ControllingPlayer) && scrollDirection != ScrollDirection.Up)
                 {
                     scrollDirection = ScrollDirection.Up;
                     scrollStarted = 0;
                     lastScroll = 0;
                 }
-                // Checked after Up, so Down wins when both are held.
+                // Up is taken only without Down, so Down wins when both are held.
                 if (input.IsMenuDown(ControllingPlayer) && scrollDirection != ScrollDirection.Down)
                 {
                     scrollDirection = ScrollDirection.Down;
