@@ -82,15 +82,13 @@ namespace BlocktShared.Components
         {
             if (IsAnimating)
             {
-                Block block;
                 // A positive FallVelocity means Fall was called. The speed grows by 0.05 every
                 // frame, so the drop accelerates until the time limit.
                 if (FallVelocity > 0)
                 {
                     FallVelocity += 0.05f;
-                    foreach (Block b in Blocks)
+                    foreach (Block block in Blocks)
                     {
-                        block = (Block)b;
                         block.World.Translation += new Vector3(0, FallVelocity, 0);
                     }
                     if (animationEnds == 0)
@@ -123,9 +121,8 @@ namespace BlocktShared.Components
                         animationEnds = (int)gameTime.TotalGameTime.TotalMilliseconds + animationDuration;
                         if (rotDirection == RotationDirection.none)
                         {
-                            foreach (Block b in Blocks)
+                            foreach (Block block in Blocks)
                             {
-                                block = (Block)b;
                                 // A slide shifts the translation by the same grid delta that
                                 // MoveDown already applied to Position.
                                 block.TargetWorld.Translation = block.World.Translation + block.Position - block.OldPosition;
@@ -154,9 +151,8 @@ namespace BlocktShared.Components
                                     m = Matrix.CreateRotationX(MathHelper.PiOver2);
                                     break;
                             }
-                            foreach (Block b in Blocks)
+                            foreach (Block block in Blocks)
                             {
-                                block = (Block)b;
                                 block.TargetWorld = block.World;
                                 block.TargetWorld.Translation -= rotCorrected;
                                 block.TargetWorld *= m;
@@ -166,9 +162,8 @@ namespace BlocktShared.Components
                     }
                     else if (gameTime.TotalGameTime.TotalMilliseconds > animationEnds)
                     {
-                        foreach (Block b in Blocks)
+                        foreach (Block block in Blocks)
                         {
-                            block = (Block)b;
                             block.World = block.TargetWorld;
                         }
                         IsAnimating = false;
@@ -183,14 +178,13 @@ namespace BlocktShared.Components
                         // leftover/duration, this gives elapsed/duration of the quarter turn, so
                         // the frame angles add up to about π/2.
                         float factor = (float)gameTime.ElapsedGameTime.TotalMilliseconds / leftover_time;
-                        float total_rot = factor * ((float)MathHelper.PiOver2) * ((float)leftover_time / animationDuration);
+                        float total_rot = factor * MathHelper.PiOver2 * ((float)leftover_time / animationDuration);
                         rotCorrected = new Vector3();
                         m = new Matrix();
                         if (rotDirection == RotationDirection.none)
                         {
-                            foreach (Block b in Blocks)
+                            foreach (Block block in Blocks)
                             {
-                                block = (Block)b;
                                 block.World.Translation = Vector3.Lerp(block.World.Translation, block.TargetWorld.Translation, factor);
                             }
                         }
@@ -222,9 +216,8 @@ namespace BlocktShared.Components
                                     m = Matrix.CreateRotationX(total_rot);
                                     break;
                             }
-                            foreach (Block b in Blocks)
+                            foreach (Block block in Blocks)
                             {
-                                block = (Block)b;
                                 block.World.Translation -= rotCorrected;
                                 block.World *= m;
                                 block.World.Translation += rotCorrected;
