@@ -376,7 +376,7 @@ namespace Blockt.Screens
                     Vector3 mouseStartPos = new Vector3(mouseX, mouseY, 0);
                     Vector3 mouseEndPos = new Vector3(mouseX, mouseY, 1);
 
-                    Matrix world = Matrix.CreateTranslation(0, 0, 0);
+                    Matrix world = Matrix.Identity;
 
                     // Unprojects the cursor at depths 0 and 1 to build a picking ray in world
                     // space.
@@ -394,9 +394,8 @@ namespace Blockt.Screens
                     // Picks the nearest box hit among world and player blocks. Player blocks also
                     // live in WorldBlocks, so they can be tested twice, which does not change the
                     // nearest result.
-                    foreach (Block b in WorldBlocks.Values)
+                    foreach (Block thisBlock in WorldBlocks.Values)
                     {
-                        Block thisBlock = b;
 
                         BoundingBox bb = thisBlock.Box;
 
@@ -411,9 +410,8 @@ namespace Blockt.Screens
                             }
                         }
                     }
-                    foreach (Block b in PlayerBlocks)
+                    foreach (Block thisBlock in PlayerBlocks)
                     {
-                        Block thisBlock = b;
 
                         BoundingBox bb = thisBlock.Box;
 
@@ -455,7 +453,7 @@ namespace Blockt.Screens
                         // triangle hit becomes the face normal used for placement.
                         for (int x = 0; x < 36; x += 3)
                         {
-                            float? distance = null;
+                            float? distance;
 
                             Vector3 v1 = closestBlock.Vertices[x + 0].Position;
                             Vector3 v2 = closestBlock.Vertices[x + 1].Position;
@@ -734,9 +732,8 @@ namespace Blockt.Screens
                 List<Block> connBlocks = new List<Block>();
                 startBlock.FindConnectedInDict(playerDict, ref connBlocks);
 
-                foreach (Block b in connBlocks)
+                foreach (Block thisBlock in connBlocks)
                 {
-                    Block thisBlock = b;
                     bg.Blocks.Add(thisBlock);
                     playerDict.Remove(thisBlock.Position);
                 }
@@ -792,9 +789,8 @@ namespace Blockt.Screens
                 }
                 else
                 {
-                    foreach (Block b in bg.Blocks)
+                    foreach (Block thisBlock in bg.Blocks)
                     {
-                        Block thisBlock = b;
                         // Old cells are removed before new ones are written. A cell is removed
                         // only while it still maps to this block, so a block from another group
                         // that has just moved into that cell is not dropped. Reversing the two
@@ -802,9 +798,8 @@ namespace Blockt.Screens
                         if (WorldBlocks.ContainsKey(thisBlock.OldPosition) && WorldBlocks[thisBlock.OldPosition] == thisBlock)
                             WorldBlocks.Remove(thisBlock.OldPosition);
                     }
-                    foreach (Block b in bg.Blocks)
+                    foreach (Block thisBlock in bg.Blocks)
                     {
-                        Block thisBlock = b;
                         // After both loops, every block in the group is keyed by its settled
                         // position. Move checks, support checks and victory checks all look blocks
                         // up by that key.
@@ -955,15 +950,14 @@ namespace Blockt.Screens
             {
                 if (!blockGroup.IsAnimating)
                 {
-                    Vector3? rotCenter = new Vector3();
+                    Vector3? rotCenter;
                     // Groups that are still animating are skipped. Move is called every frame
                     // while a direction is held, so this check alone stops a second move from
                     // starting mid-roll.
                     if (CanMoveX(blockGroup, positive, out rotCenter))
                     {
                         hasMoved = true;
-                        Vector3 rotCenter2 = (Vector3)rotCenter;
-                        blockGroup.RotateX(rotCenter2, positive, slowMo);
+                        blockGroup.RotateX(rotCenter.Value, positive, slowMo);
                         movingGroups.Add(blockGroup);
                         // All groups moved in this call share the same list instance. Each one
                         // therefore sees the full set of groups that moved together.
@@ -987,12 +981,11 @@ namespace Blockt.Screens
             {
                 if (!blockGroup.IsAnimating)
                 {
-                    Vector3? rotCenter = new Vector3();
+                    Vector3? rotCenter;
                     if (CanMoveZ(blockGroup, positive, out rotCenter))
                     {
                         hasMoved = true;
-                        Vector3 rotCenter2 = (Vector3)rotCenter;
-                        blockGroup.RotateZ(rotCenter2, positive, slowMo);
+                        blockGroup.RotateZ(rotCenter.Value, positive, slowMo);
                         movingGroups.Add(blockGroup);
                         blockGroup.MovingGroups = movingGroups;
                     }
@@ -1014,43 +1007,41 @@ namespace Blockt.Screens
             // A group block with a non-group world block at Y+1 counts as resting on it. The code
             // treats Y+1 as the cell underneath, as CheckVictory and LookDown also do. The sort
             // then picks the resting block at the leading edge for this direction as the pivot.
-            List<Block> minColBlocks = blockGroup.Blocks.Where(n => WorldBlocks.ContainsKey(n.Position + new Vector3(0, 1, 0)) && !blockGroup.Blocks.Contains(WorldBlocks[n.Position + new Vector3(0, 1, 0)])).ToList();
+            List<Block> minColBlocks = blockGroup.Blocks.Where(n => WorldBlocks.ContainsKey(n.Position + Vector3.UnitY) && !blockGroup.Blocks.Contains(WorldBlocks[n.Position + Vector3.UnitY])).ToList();
             if (positive)
                 minColBlocks.Sort(BlocktHelper.xRotPositiveCompare);
             else
                 minColBlocks.Sort(BlocktHelper.xRotNegativeCompare);
-            int newX = (int)minColBlocks[0].Position.X;
-            int y = (int)minColBlocks[0].Position.Y;
-            int newZ = (int)minColBlocks[0].Position.Z;
+            int pivotX = (int)minColBlocks[0].Position.X;
+            int pivotY = (int)minColBlocks[0].Position.Y;
+            int pivotZ = (int)minColBlocks[0].Position.Z;
 
             foreach (Block n in blockGroup.Blocks)
             {
-                int newY = (int)n.Position.Z;
-                int updateX = 0, updateZ = 0;
+                int z = (int)n.Position.Z;
+                int newX, newY;
                 if (positive)
                 {
                     // Worked example for positive X with the pivot at (2,5,3). The pivot block
                     // itself maps to (3,5,3). A block at (2,4,3), one cell further from the
                     // support, maps to (4,5,3), so a stack of blocks tips over flat.
-                    updateX = newX + 1 + y - (int)n.Position.Y;
-                    updateZ = y - (newX - (int)n.Position.X);
+                    newX = pivotX + 1 + pivotY - (int)n.Position.Y;
+                    newY = pivotY - (pivotX - (int)n.Position.X);
                 }
                 else
                 {
-                    updateX = newX - 1 - y + (int)n.Position.Y;
-                    updateZ = y - ((int)n.Position.X - newX);
+                    newX = pivotX - 1 - pivotY + (int)n.Position.Y;
+                    newY = pivotY - ((int)n.Position.X - pivotX);
                 }
-                // The names as they stand are misleading: the second component is the new Y and
-                // the third is the block's unchanged Z.
-                Vector3 l = new Vector3(updateX, updateZ, newY);
+                Vector3 newPosition = new Vector3(newX, newY, z);
 
-                if (WorldBlocks.ContainsKey(l) && !PlayerBlocks.Contains(WorldBlocks[l]))
+                if (WorldBlocks.ContainsKey(newPosition) && !PlayerBlocks.Contains(WorldBlocks[newPosition]))
                 {
                     rotCenter = null;
                     return false;
                 }
             }
-            rotCenter = new Vector3(newX, y, newZ);
+            rotCenter = new Vector3(pivotX, pivotY, pivotZ);
             return true;
         }
         /// <summary>
@@ -1059,39 +1050,38 @@ namespace Blockt.Screens
         /// </summary>
         private bool CanMoveZ(BlockGroup blockGroup, bool positive, out Vector3? rotCenter)
         {
-            List<Block> minColBlocks = blockGroup.Blocks.Where(n => WorldBlocks.ContainsKey(n.Position + new Vector3(0, 1, 0)) && !blockGroup.Blocks.Contains(WorldBlocks[n.Position + new Vector3(0, 1, 0)])).ToList();
+            List<Block> minColBlocks = blockGroup.Blocks.Where(n => WorldBlocks.ContainsKey(n.Position + Vector3.UnitY) && !blockGroup.Blocks.Contains(WorldBlocks[n.Position + Vector3.UnitY])).ToList();
             if (positive)
                 minColBlocks.Sort(BlocktHelper.zRotPositiveCompare);
             else
                 minColBlocks.Sort(BlocktHelper.zRotNegativeCompare);
-            int newX = (int)minColBlocks[0].Position.X;
-            int y = (int)minColBlocks[0].Position.Y;
-            int newZ = (int)minColBlocks[0].Position.Z;
+            int pivotX = (int)minColBlocks[0].Position.X;
+            int pivotY = (int)minColBlocks[0].Position.Y;
+            int pivotZ = (int)minColBlocks[0].Position.Z;
 
             foreach (Block n in blockGroup.Blocks)
             {
-                int newY = (int)n.Position.X;
-                int updateX = 0, updateZ = 0;
+                int x = (int)n.Position.X;
+                int newY, newZ;
                 if (positive)
                 {
-                    updateZ = newZ + 1 + y - (int)n.Position.Y;
-                    updateX = y - (newZ - (int)n.Position.Z);
+                    newZ = pivotZ + 1 + pivotY - (int)n.Position.Y;
+                    newY = pivotY - (pivotZ - (int)n.Position.Z);
                 }
                 else
                 {
-                    updateZ = newZ - 1 - y + (int)n.Position.Y;
-                    updateX = y - ((int)n.Position.Z - newZ);
+                    newZ = pivotZ - 1 - pivotY + (int)n.Position.Y;
+                    newY = pivotY - ((int)n.Position.Z - pivotZ);
                 }
-                // The first component is the block's unchanged X, and the second is the new Y.
-                Vector3 l = new Vector3(newY, updateX, updateZ);
+                Vector3 newPosition = new Vector3(x, newY, newZ);
 
-                if (WorldBlocks.ContainsKey(l) && !PlayerBlocks.Contains(WorldBlocks[l]))
+                if (WorldBlocks.ContainsKey(newPosition) && !PlayerBlocks.Contains(WorldBlocks[newPosition]))
                 {
                     rotCenter = null;
                     return false;
                 }
             }
-            rotCenter = new Vector3(newX, y, newZ);
+            rotCenter = new Vector3(pivotX, pivotY, pivotZ);
             return true;
         }
         /// <summary>
@@ -1109,29 +1099,26 @@ namespace Blockt.Screens
                 lookDown = -1;
                 // Support comes first from non-group world blocks at Y+1. If there are none, the
                 // check below looks at blocks of other player groups in that cell.
-                List<Block> blocksToFall = blockGroup.Blocks.Where(n => WorldBlocks.ContainsKey(n.Position + new Vector3(0, 1, 0)) && !blockGroup.Blocks.Contains(WorldBlocks[n.Position + new Vector3(0, 1, 0)])).ToList();
-                if (blocksToFall.Count == 0)
+                List<Block> supportedBlocks = blockGroup.Blocks.Where(n => WorldBlocks.ContainsKey(n.Position + Vector3.UnitY) && !blockGroup.Blocks.Contains(WorldBlocks[n.Position + Vector3.UnitY])).ToList();
+                if (supportedBlocks.Count == 0)
                 {
                     foreach (BlockGroup otherGroup in playerGroups)
                     {
                         if (otherGroup == blockGroup) continue;
-                        foreach (Block b in blockGroup)
+                        foreach (Block thisBlock in blockGroup)
                         {
-                            Block thisBlock = b;
-                            foreach (Block c in otherGroup)
+                            foreach (Block otherBlock in otherGroup)
                             {
-                                Block otherBlock = c;
-                                if (otherBlock.Position == thisBlock.Position + new Vector3(0, 1, 0))
-                                    blocksToFall.Add(thisBlock);
+                                if (otherBlock.Position == thisBlock.Position + Vector3.UnitY)
+                                    supportedBlocks.Add(thisBlock);
                             }
                         }
                     }
                 }
-                if (blocksToFall.Count == 0)
+                if (supportedBlocks.Count == 0)
                 {
-                    foreach (Block bl in blockGroup.Blocks)
+                    foreach (Block block in blockGroup.Blocks)
                     {
-                        Block block = bl;
                         // Scans from two to seven cells below each block, since Y+1 has already
                         // been checked. Worked example: a block at Y=3 that finds a world block at
                         // Y=6 gets lookDown 3. MoveDown(2) then puts it at Y=5, resting on Y=6.
@@ -1162,12 +1149,10 @@ namespace Blockt.Screens
                             foreach (BlockGroup otherGroup in playerGroups)
                             {
                                 if (otherGroup == blockGroup) continue;
-                                foreach (Block b1 in blockGroup)
+                                foreach (Block thisBlock in blockGroup)
                                 {
-                                    Block thisBlock = b1;
-                                    foreach (Block b2 in otherGroup)
+                                    foreach (Block otherBlock in otherGroup)
                                     {
-                                        Block otherBlock = b2;
                                         if (thisBlock.Position.X == otherBlock.Position.X
                                             && thisBlock.Position.Z == otherBlock.Position.Z
                                             && thisBlock.Position.Y < otherBlock.Position.Y
@@ -1187,15 +1172,13 @@ namespace Blockt.Screens
                         // above its support. The world map is then rekeyed in the same
                         // remove-then-write order as in AnimationStopped.
                         blockGroup.MoveDown(lookDown - 1);
-                        foreach (Block b in blockGroup.Blocks)
+                        foreach (Block thisBlock in blockGroup.Blocks)
                         {
-                            Block thisBlock = b;
                             if (WorldBlocks.ContainsKey(thisBlock.OldPosition) && WorldBlocks[thisBlock.OldPosition] == thisBlock)
                                 WorldBlocks.Remove(thisBlock.OldPosition);
                         }
-                        foreach (Block b in blockGroup.Blocks)
+                        foreach (Block thisBlock in blockGroup.Blocks)
                         {
-                            Block thisBlock = b;
                             WorldBlocks[thisBlock.Position] = thisBlock;
                         }
                     }
@@ -1392,9 +1375,8 @@ namespace Blockt.Screens
                 new Vector3(0.99f, 0.01f, 0.99f),
                 new Vector3(0.99f, 0.99f, 0.99f) };
 
-            foreach (Block tempBlock in thisGroup.Blocks)
+            foreach (Block thisBlock in thisGroup.Blocks)
             {
-                Block thisBlock = tempBlock;
                 foreach (Vector3 b in blockCorners)
                 {
                     Vector3 pos = Vector3.Transform(b, thisBlock.World);
@@ -1414,21 +1396,17 @@ namespace Blockt.Screens
                 foreach (BlockGroup n in playerGroups)
                 {
                     if (n == thisGroup) continue;
-                    foreach (Block b in n.Blocks)
+                    foreach (Block otherBlock in n.Blocks)
                     {
-                        Block otherBlock = b;
-                        foreach (Block b2 in thisGroup.Blocks)
+                        foreach (Block thisBlock in thisGroup.Blocks)
                         {
-                            Block thisBlock = b2;
                             // When two player groups touch, both are asked to reverse. The collide
                             // sound plays if either one actually reversed.
                             if (otherBlock.Sphere.Intersects(thisBlock.Sphere))
                             {
-                                bool playSound = false;
                                 // The || short-circuits. If thisGroup reverses, n.Reverse is not
                                 // called, so n keeps moving.
-                                playSound = playSound || thisGroup.Reverse();
-                                playSound = playSound || n.Reverse();
+                                bool playSound = thisGroup.Reverse() || n.Reverse();
                                 if (playSound)
                                     blockCollide.Play(GameOptions.soundVolume, 0, 0);
                                 return true;
