@@ -96,7 +96,7 @@ namespace Blockt
             for (int i = 0; i < 75; i++)
             {
                 LevelScreenshots[i] = content.Load<Texture2D>("Textures/Levels/" + (i + 1));
-                Levels[i] = content.Load<global::BlocktShared.Components.Level>("Levels/" + (i + 1));
+                Levels[i] = content.Load<BlocktShared.Components.Level>("Levels/" + (i + 1));
             }
 
             BlockMove = content.Load<Microsoft.Xna.Framework.Audio.SoundEffect>("Sounds/SFX9");

@@ -52,7 +52,7 @@ namespace Blockt
 
         protected override void Initialize()
         {
-            aspectRatio = (float)GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height;
+            aspectRatio = (float)GraphicsDevice.Viewport.Width / GraphicsDevice.Viewport.Height;
 
             screenManager = new ScreenManager(this);
 

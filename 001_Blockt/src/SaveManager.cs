@@ -68,14 +68,13 @@ namespace Blockt
         /// </summary>
         public void DoSave(StorageContainer container)
         {
-            string savename = filename;
             Stream stream = null;
             try
             {
                 //save the stuff.
-                if (container.FileExists(savename)) container.DeleteFile(savename);
+                if (container.FileExists(filename)) container.DeleteFile(filename);
                 // Any existing file was deleted just above, so the file is written from scratch.
-                stream = container.CreateFile(savename);
+                stream = container.CreateFile(filename);
 
                 XmlSerializer serializer = new XmlSerializer(typeof(SavedOptions));
                 SavedOptions savedOptions = new SavedOptions();
@@ -163,8 +162,6 @@ namespace Blockt
                                     {
                                         if (containerResult.IsCompleted)
                                         {
-                                            ThreadStart saveMethod = null;
-
                                             StorageContainer container =
                                                 device.EndOpenContainer(containerResult);
 
@@ -180,9 +177,7 @@ namespace Blockt
                                                     // saveInProgress clears.
                                                     saveInProgress = true;
 
-                                                    if(saveMethod == null) saveMethod = () => DoSave(container);
-
-                                                    Thread saveThread = new Thread(saveMethod);
+                                                    Thread saveThread = new Thread(() => DoSave(container));
                                                     // The container now belongs to the save thread and
                                                     // must not be touched on this thread.
                                                     saveThread.Start();

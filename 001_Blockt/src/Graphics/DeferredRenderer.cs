@@ -84,8 +84,8 @@ namespace Blockt.Graphics
             //Calculate the half pixel for projective texture coordinates.
             halfPixel = new Vector2()
             {
-                X = 0.5f / (float)GraphicsDevice.PresentationParameters.BackBufferWidth,
-                Y = 0.5f / (float)GraphicsDevice.PresentationParameters.BackBufferHeight
+                X = 0.5f / GraphicsDevice.PresentationParameters.BackBufferWidth,
+                Y = 0.5f / GraphicsDevice.PresentationParameters.BackBufferHeight
             };
 
             //This function also gets the all of the needed effects from the asset manager.

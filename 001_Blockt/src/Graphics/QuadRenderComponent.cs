@@ -23,7 +23,6 @@ namespace Blockt.Graphics
         /// </summary>
         protected override void LoadContent()
         {
-            IGraphicsDeviceService graphicsService = (IGraphicsDeviceService)base.Game.Services.GetService(typeof(IGraphicsDeviceService));
             verts = new VertexPositionTexture[4];
             verts[0] = new VertexPositionTexture(new Vector3(0, 0, 0), new Vector2(1, 1));
             verts[1] = new VertexPositionTexture(new Vector3(0, 0, 0), new Vector2(0, 1));

@@ -28,11 +28,8 @@ namespace Blockt.Graphics
 
         public void Draw(Matrix view, Matrix projection, Vector3 cameraPosition)
         {
-            EffectPass pass;
-            foreach (EffectPass p in skyBoxEffect.CurrentTechnique.Passes)
+            foreach (EffectPass pass in skyBoxEffect.CurrentTechnique.Passes)
             {
-                pass = p;
-
                 // Скайбокс задаётся как большая сфера со спец. эффектом
                 foreach (ModelMesh mesh in skyBox.Meshes)
                 {

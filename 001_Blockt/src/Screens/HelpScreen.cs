@@ -66,7 +66,7 @@ namespace Blockt.Screens
 
             
 
-            int width, height, middle;
+            int width, height;
             // Displays narrower than 1280 get a larger box with fixed offsets; wider displays
             // centre the list on the viewport.
             if (this.ScreenManager.GraphicsDevice.DisplayMode.Width < 1280)
@@ -74,8 +74,6 @@ namespace Blockt.Screens
                 helpRectangle = new Rectangle(98, 88, 1084, 544);
                 width = 138;
                 height = 128;
-                // middle is assigned but never read.
-                middle = 0;
                 for (int i = 0; i < menuEntries.Count; i++)
                 {
                     menuEntries[i].Position = new Vector2(width, height);
@@ -88,7 +86,6 @@ namespace Blockt.Screens
 
                 width = (int)viewportSize.X / 2 - 360;
                 height = (int)viewportSize.Y / 2 - 160;
-                middle = 0;
                 for (int i = 0; i < menuEntries.Count; i++)
                 {
                     menuEntries[i].Position = new Vector2(width, height);
@@ -205,7 +202,6 @@ namespace Blockt.Screens
             if (AssetManager.HelpBackground != null)
                 spriteBatch.Draw(AssetManager.HelpBackground, backSize, Color.White * TransitionAlpha);
 
-            int width = 0;
             MenuEntry entry;
             bool hasFocus;
             for (int i = 0; i < menuEntries.Count; i++)

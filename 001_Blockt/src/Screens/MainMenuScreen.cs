@@ -128,7 +128,7 @@ namespace Blockt.Screens
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
             #if !CLICKTOPLAY
-            if (!Guide.IsTrialMode && (((MenuEntry)this.MenuEntries.ElementAt(5)).Text == "unlock full game")) this.MenuEntries.RemoveAt(5);
+            if (!Guide.IsTrialMode && (this.MenuEntries.ElementAt(5).Text == "unlock full game")) this.MenuEntries.RemoveAt(5);
             #endif
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
         }

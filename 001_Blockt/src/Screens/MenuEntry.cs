@@ -166,7 +166,7 @@ namespace Blockt.Screens
 
                 color *= transitionFade;
             }
-            ScreenManager screenManager = (ScreenManager)screen.ScreenManager;
+            ScreenManager screenManager = screen.ScreenManager;
 
 
 

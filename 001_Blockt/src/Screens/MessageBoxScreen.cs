@@ -76,8 +76,6 @@ namespace Blockt.Screens
         /// </summary>
         public override void LoadContent()
         {
-            ContentManager content = ScreenManager.Game.Content;
-            
             gradientTexture = AssetManager.PopupTexture;
         }
 

@@ -35,14 +35,13 @@ namespace BlocktShared.Components
             whiteness = 1;
             boxMaterials = new BlockMaterial[2];
             sphereMaterials = new BlockMaterial[2];
-            BlockMaterial temp;
             switch (blockType)
             {
                 case BlockType.Optional:
                     // The box looks the same connected or not, so both slots share one material
                     // instance.
                     boxMaterials[1] = boxMaterials[0] =
-                        temp = new BlockMaterial(
+                        new BlockMaterial(
                             game.Content.Load<Texture2D>("Textures/Optional/HolyBox/color"),
                             game.Content.Load<Texture2D>("Textures/Normal/HolyBox/bump")
                         );
@@ -63,7 +62,7 @@ namespace BlocktShared.Components
                     break;
                 case BlockType.Snobby:
                     boxMaterials[1] = boxMaterials[0] =
-                        temp = new BlockMaterial(
+                        new BlockMaterial(
                              game.Content.Load<Texture2D>("Textures/Snobby/HolyBox/color"),
                              game.Content.Load<Texture2D>("Textures/Normal/HolyBox/bump")
                          );
@@ -82,7 +81,7 @@ namespace BlocktShared.Components
                     break;
                 default:
                     boxMaterials[1] = boxMaterials[0] =
-                        temp = new BlockMaterial(
+                        new BlockMaterial(
                              game.Content.Load<Texture2D>("Textures/Normal/HolyBox/color"),
                              game.Content.Load<Texture2D>("Textures/Normal/HolyBox/bump")
                          );
